@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using App.Export;
+
+namespace App.Data
+{
+    /// <summary>
+    /// One calendar entry together with its recurrence rule, as read from the calendar database.
+    /// </summary>
+    internal sealed class CalendarEvent
+	{
+		public string Identifier;
+        public string Title;
+		public string Notes;
+        public DateTime StartDate;
+        public DateTime EndDate;
+		public string Link;
+		public bool IsAllDay;
+		public Zallarex.iPhoneBE.SQL.Frequency Frequency;
+        public int Interval;
+        public int Occurrences;
+        public DateTime RecurrenceEnd;
+        public List<DateTime> ExcludedDates;
+        public string CalendarName;
+
+		/// <summary>
+		/// Maps the stored recurrence code. Any value other than 1 to 4, including 0, is treated as
+		/// non-repeating.
+		/// </summary>
+		public static Zallarex.iPhoneBE.SQL.Frequency ToFrequency(int value)
+		{
+            switch (value)
+            {
+                case 1: return Zallarex.iPhoneBE.SQL.Frequency.Daily;
+                case 2: return Zallarex.iPhoneBE.SQL.Frequency.Weekly;
+                case 3: return Zallarex.iPhoneBE.SQL.Frequency.Monthly;
+                case 4: return Zallarex.iPhoneBE.SQL.Frequency.Yearly;
+                default: return Zallarex.iPhoneBE.SQL.Frequency.OneTime;
+            }
+		}
+
+		/// <summary>
+		/// Returns the frequency keyword used in recurrence rules, or an empty string for OneTime.
+		/// </summary>
+		public static string FormatFrequency(Zallarex.iPhoneBE.SQL.Frequency frequency)
+		{
+			switch (frequency)
+			{
+				case Zallarex.iPhoneBE.SQL.Frequency.Daily:
+				{
+					return "DAILY";
+				}
+				case Zallarex.iPhoneBE.SQL.Frequency.Weekly:
+				{
+					return "WEEKLY";
+				}
+				case Zallarex.iPhoneBE.SQL.Frequency.Monthly:
+				{
+					return "MONTHLY";
+				}
+				case Zallarex.iPhoneBE.SQL.Frequency.Yearly:
+				{
+					return "YEARLY";
+				}
+			}
+			return "";
+		}
+
+		public CalendarEvent(string identifier, string title, string notes, DateTime startDate, DateTime endDate, string link, bool isAllDay, Zallarex.iPhoneBE.SQL.Frequency frequency, int interval, int occurrences, DateTime recurrenceEnd, List<DateTime> excludedDates, string calendarName)
+		{
+            this.Identifier = identifier;
+            this.Title = title;
+            this.Notes = notes;
+            this.StartDate = startDate;
+            this.EndDate = endDate;
+			// A link with no '/' is dropped to an empty string. A null link throws here.
+			this.Link = (link.IndexOf('/') < 0 ? "" : link);
+			this.IsAllDay = isAllDay;
+			this.Frequency = frequency;
+            this.Interval = interval;
+            this.Occurrences = occurrences;
+            this.RecurrenceEnd = recurrenceEnd;
+            this.ExcludedDates = excludedDates;
+            this.CalendarName = calendarName;
+		}
+	}
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.IO;
+using App.Data;
+
+namespace App.Data
+{
+	sealed class LocationPoint
+	{
+		public DateTime Timestamp;
+		public decimal Latitude;
+		public decimal Longitude;
+
+		public LocationPoint(DateTime start, decimal lat, decimal lon)
+		{
+			this.Timestamp = start;
+			this.Latitude = lat;
+			this.Longitude = lon;
+		}
+	}
+}
+
+namespace App.Export
+{
+	static class LocationExporter
+	{
+		public static LocationPoint[] ReadCdmaLocations(string path)
+		{
+			List<LocationPoint> results = new List<LocationPoint>();
+			try
+			{
+				Dictionary<int, string[]> rawResult = Database.ExecuteQuery(path, "SELECT timestamp, latitude, longitude from CdmaCellLocation", true);
+				foreach (string[] rawSet in rawResult.Values)
+				{
+					string rawLat = rawSet[1];
+					string rawLon = rawSet[2];
+					decimal lat = 0;
+					decimal lon = 0;
+					Decimal.TryParse(rawLat, out lat);
+					Decimal.TryParse(rawLon, out lon);
+					results.Add(new LocationPoint(Database.PosixTimeMsToDateTime(rawSet[0]), lat, lon));
+				}
+			}
+			catch (Exception) { }
+			return results.ToArray();
+		}
+
+		public static LocationPoint[] ReadCellLocations(string path)
+		{
+			List<LocationPoint> results = new List<LocationPoint>();
+			try
+			{
+				Dictionary<int, string[]> rawResult = Database.ExecuteQuery(path, "SELECT timestamp, latitude, longitude from CellLocation", true);
+				foreach (string[] rawSet in rawResult.Values)
+				{
+					string rawLat = rawSet[1];
+					string rawLon = rawSet[2];
+					decimal lat = 0;
+					decimal lon = 0;
+					Decimal.TryParse(rawLat, out lat);
+					Decimal.TryParse(rawLon, out lon);
+					results.Add(new LocationPoint(Database.PosixTimeMsToDateTime(rawSet[0]), lat, lon));
+				}
+			}
+			catch (Exception ) { }
+			return results.ToArray();
+		}
+
+		public static LocationPoint[] ReadAllLocations(string path)
+		{
+			List<LocationPoint> allPoints = new List<LocationPoint>();
+			allPoints.AddRange(LocationExporter.ReadCellLocations(path));
+			allPoints.AddRange(LocationExporter.ReadCdmaLocations(path));
+
+			LocationPoint[] returnArray = new LocationPoint[allPoints.Count];
+			allPoints.CopyTo(returnArray, 0);
+			return returnArray;
+		}
+
+		public static string ToCsv(LocationPoint[] points)
+		{
+			StringBuilder sb = new StringBuilder();
+
+			sb.Append("\"Timestamp\",\"Latitude\",\"Longitude\"\n");
+			foreach (LocationPoint p in points)
+			{
+				Database.AppendDateTime(sb, p.Timestamp.ToUniversalTime());
+				Database.AppendData(sb, p.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
+				Database.AppendData(sb, p.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
+				if (sb.Length > 0)
+				{
+					sb.Remove(sb.Length-1, 1).Append('\n');
+				}
+			}
+			return sb.ToString();
+		}
+
+		public static string ToKml(LocationPoint[] points)
+		{
+			System.Xml.XmlTextWriter stringWriter = new System.Xml.XmlTextWriter(new MemoryStream(), Encoding.UTF8); 
+			stringWriter.Formatting = System.Xml.Formatting.Indented;
+			stringWriter.WriteStartDocument();
+			stringWriter.WriteStartElement("kml","http://www.opengis.net/kml/2.2");
+			stringWriter.WriteStartElement("Document");
+			foreach (LocationPoint p in points)
+			{
+				stringWriter.WriteStartElement("Placemark");
+				stringWriter.WriteElementString("description", String.Format("{0:yyyy-MM-dd HH:mm:ss}", p.Timestamp));
+				stringWriter.WriteStartElement("Point");
+				stringWriter.WriteElementString("coordinates", 
+				                                String.Format("{0},{1}",
+				                              p.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture),
+				                              p.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+				stringWriter.WriteEndElement();
+				stringWriter.WriteEndElement();
+			}
+			stringWriter.WriteEndElement();
+			stringWriter.WriteEndElement();
+			stringWriter.WriteEndDocument();
+
+			// Read the XML in to the string
+      		stringWriter.Flush(); 
+      		stringWriter.BaseStream.Position = 0; 
+
+			System.IO.StreamReader r = new System.IO.StreamReader(stringWriter.BaseStream); 
+			
+			string s = r.ReadToEnd();
+			stringWriter.Close();
+			r.Close();
+			return s;
+		}
+	}
+}
