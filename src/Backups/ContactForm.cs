@@ -46,18 +46,18 @@ namespace Backups
             foreach (EmailAddress email in a.Emails)
             {
                 if (StringAndFileHelpers.ToStringOrEmpty(email.Label).Length == 0)
-                    sb.AppendFormat("Emai: {0}\r\n", email.Address);
+                    sb.AppendFormat("Email: {0}\r\n", email.Address);
                 else
                     sb.AppendFormat("{0} email: {1}\r\n", email.Label, email.Address);
             }
 
-            // The phone type and address label are upper-cased directly, so each entry needs a
-            // non-null Type and Label.
+            // The phone label and address kind are upper-cased directly, so each entry needs a
+            // non-null Label and Kind.
             foreach (NamedEntry pn in a.Phones)
-                sb.AppendFormat("{0} phone: {1}\r\n", pn.Type.ToUpper(), pn.Value);
+                sb.AppendFormat("{0} phone: {1}\r\n", pn.Label.ToUpper(), pn.Value);
 
             foreach (UrlEntry ua in a.Urls)
-                sb.AppendFormat("URL: {0}\r\n", ua.URL);
+                sb.AppendFormat("URL: {0}\r\n", ua.Value);
 
             if (StringAndFileHelpers.ToStringOrEmpty(a.Organization).Length > 0)
                 sb.AppendFormat("Company: {0}\r\n", a.Organization);
@@ -68,8 +68,8 @@ namespace Backups
             foreach (PostalAddress ad in a.Addresses)
             {
                 sb.AppendFormat("{0} address:\n{1}\n{2}\n{3}\n{4}\n\n", 
-                    ad.Label.ToUpper(), 
-                    ad.StreetAddress,
+                    ad.Kind.ToUpper(), 
+                    ad.Street,
                     ad.City, ad.State, ad.Country);
             }
 

@@ -14,6 +14,7 @@ using Backups;
 using App.Data;
 using App.Resources;
 using System.Management;
+using Exporters;
 
 namespace Backups
 {
@@ -40,6 +41,8 @@ namespace Backups
 	    public readonly static string CallHistoryV4File = "2b2b0084a1bc3a5ac8c27afdf14afb42c61a19ca";
 
 	    public readonly static string CellLocationFile = "4096c9ec676f2847dc283405900e284a7c815836";
+
+	    public readonly static string ContactImagesFile = "cd6702cea29fe89cf280a76794405adb17f9a0ee";
 
 	    public string ProductType;
 
@@ -1079,7 +1082,7 @@ namespace Backups
 			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetContactFile().ExtractTo(str, this.KeyBag);
+				this.GetFileByHash(ContactImagesFile).ExtractTo(str, this.KeyBag);
 				BackupExporter.smethod_9(destination, str, format);
 			}
 			finally

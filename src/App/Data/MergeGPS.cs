@@ -30,7 +30,7 @@ namespace App.Export
 			List<LocationPoint> results = new List<LocationPoint>();
 			try
 			{
-				Dictionary<int, string[]> rawResult = Database.ExecuteQuery(path, "SELECT timestamp, latitude, longitude from CdmaCellLocation", true);
+				Dictionary<int, string[]> rawResult = Database.GetTable(path, "SELECT timestamp, latitude, longitude from CdmaCellLocation", true);
 				foreach (string[] rawSet in rawResult.Values)
 				{
 					string rawLat = rawSet[1];
@@ -51,7 +51,7 @@ namespace App.Export
 			List<LocationPoint> results = new List<LocationPoint>();
 			try
 			{
-				Dictionary<int, string[]> rawResult = Database.ExecuteQuery(path, "SELECT timestamp, latitude, longitude from CellLocation", true);
+				Dictionary<int, string[]> rawResult = Database.GetTable(path, "SELECT timestamp, latitude, longitude from CellLocation", true);
 				foreach (string[] rawSet in rawResult.Values)
 				{
 					string rawLat = rawSet[1];

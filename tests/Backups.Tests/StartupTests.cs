@@ -1,0 +1,52 @@
+using System.Windows.Forms;
+using Backups;
+using CalendarExport;
+using Exporters;
+using ns0;
+using ns6;
+using Xunit;
+
+namespace Backups.Tests
+{
+    public class StartupTests
+    {
+        [Fact]
+        public void StartsUnregisteredWithTheRegisterButton()
+        {
+            AppStartup.mainForm = new FormMain();
+            AppStartup.UpdateRegistrationUi();
+            Assert.False(AppStartup.isRegistered);
+            Assert.Contains("[UNREGISTERED]", AppStartup.mainForm.Text);
+            Assert.Equal("&Register", AppStartup.mainForm.btnRegister.Text);
+            Assert.True(AppStartup.mainForm.registerToolStripMenuItem.Available);
+        }
+
+        [Fact]
+        public void VersionCompareIsTrueOnlyForANewerVersion()
+        {
+            Assert.True(VersionChecker.VersionCompare("1.2.0", "1.10.0"));
+            Assert.False(VersionChecker.VersionCompare("1.2.0", "1.2.0"));
+            Assert.False(VersionChecker.VersionCompare("1.2.0", "1.1.9"));
+            Assert.False(VersionChecker.VersionCompare("1.2.0", "die"));
+        }
+
+        [Fact]
+        public void GetRowsKeysRowsByTheirFirstColumn()
+        {
+            var table = new System.Collections.Generic.Dictionary<int, string[]>
+            {
+                { 0, new[] { "7", "a" } }, { 1, new[] { "", "b" } }, { 2, new[] { "7", "c" } },
+            };
+            var rows = QueryParser.GetRows(table);
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("c", rows[7][1]);
+            Assert.Equal("b", rows[0][1]);
+        }
+
+        [Fact]
+        public void EncodeWritesQuotedPrintableUtf8()
+        {
+            Assert.Equal("ENCODING=QUOTED-PRINTABLE:a=3Db=0A=C3=A9", VCardText.Encode("a=b\né"));
+        }
+    }
+}
