@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using App.Backup;
 using App.Backup.Errors;
 using App.Export;
@@ -14,19 +13,24 @@ namespace Backups.Tests
         public void PasswordUnlocksEncryptedFiles()
         {
             string folder = BackupFixture.NewFolder();
-            byte[] content = Encoding.UTF8.GetBytes("a note longer than one AES block");
-            BackupFixture.WriteIos4Backup(folder, new List<string[]> { new[] { "HomeDomain", "Library/Notes/notes.sqlite" } }, new List<byte[]> { content }, "secret");
+            byte[] calls = TestDatabases.Calls(3);
+            BackupFixture.WriteIos4Backup(folder, new List<string[]> { new[] { "WirelessDomain", "Library/CallHistory/call_history.db" } }, new List<byte[]> { calls }, "secret");
             IosBackup backup = new IosBackup(folder);
-            BackupFile file = backup.LoadFiles()[IosBackup.NotesFile];
-            string output = BackupFixture.NewFolder();
+            BackupFile file = backup.LoadFiles()[IosBackup.CallHistoryV4File];
             BackupKeys keys = (BackupKeys)backup.KeyBag;
+            string output = BackupFixture.NewFolder();
             Assert.True(backup.Encrypted);
 
             Assert.False(keys.Unlock("wrong"));
+            Assert.Equal(0, backup.GetCallCount());
             Assert.Throws<ExtractionException>(() => FileHelper.RestoreFile(file, output, keys));
             Assert.True(keys.Unlock("secret"));
+            Assert.Equal(3, backup.GetCallCount());
+            string export = Path.Combine(output, "calls.csv");
+            backup.ExportCallHistory(export, AppStartup.UnlimitedLimit);
+            Assert.Contains("\"+442079460003\",\"Me\"", File.ReadAllText(export));
             FileHelper.RestoreFile(file, output, keys);
-            Assert.Equal(content, File.ReadAllBytes(Path.Combine(output, "Library", "Notes", "notes.sqlite")));
+            Assert.Equal(calls, File.ReadAllBytes(Path.Combine(output, "Library", "CallHistory", "call_history.db")));
         }
     }
 }
