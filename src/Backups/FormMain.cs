@@ -62,11 +62,6 @@ namespace ns0
         private Label lblFiles;
         internal TreeView treeFiles;
 
-        /// <summary>
-        /// Key bags already opened with a password, so selecting a backup again does not ask twice.
-        /// </summary>
-        private readonly HashSet<IosBackup> unlockedBackups = new HashSet<IosBackup>();
-
         public FormMain()
         {
             InitializeComponent();
@@ -85,7 +80,7 @@ namespace ns0
 
         /// <summary>
         /// Lists every folder of the default backup folder as a backup; a missing folder lists
-        /// nothing, and a folder that cannot be read as a backup is left out.
+        /// nothing.
         /// </summary>
         internal void LoadBackups()
         {
@@ -96,16 +91,7 @@ namespace ns0
 
             List<IosBackup> backups = new List<IosBackup>();
             foreach (string folder in Directory.GetDirectories(root))
-            {
-                try
-                {
-                    backups.Add(new IosBackup(folder.TrimEnd(Path.DirectorySeparatorChar)));
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine(string.Concat(folder, ": not read as a backup (", ex.Message, ")."));
-                }
-            }
+                backups.Add(new IosBackup(folder.TrimEnd(Path.DirectorySeparatorChar)));
             backups.Sort();
             lstBackups.Items.AddRange(backups.ToArray());
         }
@@ -133,30 +119,25 @@ namespace ns0
         /// </summary>
         private void UnlockBackup(IosBackup backup)
         {
-            BackupKeys keys = backup.KeyBag as BackupKeys;
-            if (keys == null || unlockedBackups.Contains(backup))
-                return;
-
             if (!AppStartup.isPro)
             {
                 MessageBox.Show(this, AppStartup.ProUpsellMessage, "iPhone Backup Extractor");
                 return;
             }
 
+            // Without a key bag in Manifest.plist there is nothing a password could open.
+            BackupKeys keys = backup.KeyBag as BackupKeys;
+            if (keys == null)
+                return;
+
             string prompt = String.Format("The backup of {0} is encrypted. Enter its password:", backup.DeviceName);
             while (true)
             {
                 using (PasswordForm form = new PasswordForm(prompt))
                 {
-                    if (form.ShowDialog(this) != DialogResult.OK)
+                    if (form.ShowDialog(this) != DialogResult.OK || keys.Unlock(form.Password))
                         return;
-                    if (keys.Unlock(form.Password))
-                    {
-                        unlockedBackups.Add(backup);
-                        return;
-                    }
                 }
-                prompt = String.Format("That password did not open the backup of {0}. Try again:", backup.DeviceName);
             }
         }
 
@@ -221,14 +202,6 @@ namespace ns0
                 parent.Add(segments[segments.Length - 1]).Tag = file;
             }
             treeFiles.EndUpdate();
-        }
-
-        private void treeFiles_AfterCheck(object sender, TreeViewEventArgs e)
-        {
-            // Only a check by the user carries down to the children; SetNodesChecked's own changes
-            // come back here as Unknown.
-            if (e.Action != TreeViewAction.Unknown)
-                FileHelper.SetNodesChecked(e.Node.Nodes, e.Node.Checked, null);
         }
 
         internal List<BackupFile> GetCheckedFiles()
@@ -356,11 +329,6 @@ namespace ns0
             if (backup == null)
                 return;
             List<BackupFile> files = selectFiles(backup);
-            if (files.Count == 0)
-            {
-                MessageBox.Show(this, "There are no files to restore.", "Restore");
-                return;
-            }
             string folder = AskFolder();
             if (folder == null)
                 return;
@@ -394,11 +362,8 @@ namespace ns0
             if (failures.Count > 0)
             {
                 sb.AppendFormat("\n\n{0} could not be restored:", failures.Count);
-                // The first ten reasons are listed, so the message still fits on the screen.
-                for (int i = 0; i < failures.Count && i < 10; i++)
-                    sb.Append("\n").Append(failures[i]);
-                if (failures.Count > 10)
-                    sb.AppendFormat("\n(and {0} more)", failures.Count - 10);
+                foreach (string failure in failures)
+                    sb.Append("\n").Append(failure);
             }
             return sb.ToString();
         }
@@ -850,7 +815,6 @@ namespace ns0
             this.treeFiles.Name = "treeFiles";
             this.treeFiles.Size = new System.Drawing.Size(524, 235);
             this.treeFiles.TabIndex = 7;
-            this.treeFiles.AfterCheck += new System.Windows.Forms.TreeViewEventHandler(this.treeFiles_AfterCheck);
             // 
             // FormMain
             // 

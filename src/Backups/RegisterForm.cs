@@ -15,10 +15,10 @@ namespace Backups
     {
         private IContainer components = null;
         private Label lblName;
-        private TextBox txtName;
+        internal TextBox txtName;
         private Label lblLicense;
-        private TextBox txtLicense;
-        private Button btnOK;
+        internal TextBox txtLicense;
+        internal Button btnOK;
         private Button btnCancel;
 
         public RegisterForm()

@@ -21,6 +21,46 @@ namespace Backups.Tests
             Assert.True(AppStartup.mainForm.registerToolStripMenuItem.Available);
         }
 
+        [Theory]
+        [InlineData("Made Up", "ipbe2 not a key ==")]
+        [InlineData("", "")]
+        public void AWrongKeyIsRefusedAndCleared(string name, string key)
+        {
+            AppStartup.mainForm = new FormMain();
+            // Application.ProductName names the assembly that asks: the program's, not the tests'.
+            RegistryValueStore registry = new RegistryValueStore("Backups");
+            string written = null;
+            string refusal = null;
+            RegisterForm form = new RegisterForm();
+            form.Show();
+            form.txtName.Text = name;
+            form.txtLicense.Text = key;
+            // The refusal is a modal message box: note what was stored while it shows, then close it.
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form open in Application.OpenForms)
+                {
+                    if (open != form && open != AppStartup.mainForm)
+                    {
+                        written = registry.ReadValue("resu");
+                        refusal = open.Text;
+                        timer.Stop();
+                        open.Close();
+                        break;
+                    }
+                }
+            };
+            registry.WriteValue("user", "someone");
+            timer.Start();
+            form.btnOK.PerformClick();
+            form.Close();
+            Assert.Equal("Register", refusal);
+            Assert.True(string.IsNullOrEmpty(written));
+            Assert.False(AppStartup.isRegistered);
+            Assert.Contains("[UNREGISTERED]", AppStartup.mainForm.Text);
+        }
+
         [Fact]
         public void VersionCompareIsTrueOnlyForANewerVersion()
         {
