@@ -6,6 +6,9 @@ using ns0;
 using ns6;
 using Xunit;
 
+// The forms share one WinForms driver and AppStartup's static state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Backups.Tests
 {
     public class StartupTests
