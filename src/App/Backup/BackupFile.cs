@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using App.Export;
 using Manifest;
 
 namespace App.Backup
@@ -111,7 +112,7 @@ namespace App.Backup
             using (SHA1 sha1 = SHA1.Create())
             {
                 byte[] hash = sha1.ComputeHash(Encoding.UTF8.GetBytes(text));
-                return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+                return StringAndFileHelpers.BytesToHex(hash).ToLowerInvariant();
             }
         }
     }
