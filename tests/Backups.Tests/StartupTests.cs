@@ -71,6 +71,9 @@ namespace Backups.Tests
             Assert.False(VersionChecker.VersionCompare("1.2.0", "1.2.0"));
             Assert.False(VersionChecker.VersionCompare("1.2.0", "1.1.9"));
             Assert.False(VersionChecker.VersionCompare("1.2.0", "die"));
+            // The program's own version, as AppStartup.CheckNetworkAccess passes it.
+            string own = System.Diagnostics.FileVersionInfo.GetVersionInfo(typeof(AppStartup).Assembly.Location).ProductVersion;
+            Assert.True(VersionChecker.VersionCompare(own, "99.0"));
         }
 
         [Fact]
