@@ -425,18 +425,7 @@ namespace ns0
         /// </summary>
         private static T[] ReadDatabase<T>(IosBackup backup, bool present, Func<BackupFile> getFile, Func<string, T[]> read)
         {
-            if (!present)
-                return new T[0];
-            string temp = Path.Combine(Path.GetTempPath(), string.Concat(Guid.NewGuid(), ".tmp"));
-            try
-            {
-                getFile().ExtractTo(temp, backup.KeyBag);
-                return read(temp);
-            }
-            finally
-            {
-                File.Delete(temp);
-            }
+            return present ? Database.ReadExtracted(getFile(), backup.KeyBag, read) : new T[0];
         }
 
         private void contactsToolStripMenuItem_Click(object sender, EventArgs e)

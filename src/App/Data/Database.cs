@@ -27,15 +27,23 @@ namespace App.Data
         }
 
         /// <summary>
-        /// Extracts the backup file into a temp file, queries it, and always deletes the temp file.
+        /// Queries the backup file through a temp copy.
         /// </summary>
         public static Dictionary<int, string[]> smethod_4(BackupFile file, object keyBag, string sql, bool readOnly)
+        {
+            return ReadExtracted(file, keyBag, temp => GetTable(temp, sql, readOnly));
+        }
+
+        /// <summary>
+        /// Extracts the backup file into a temp file, reads it, and always deletes the temp file.
+        /// </summary>
+        public static T ReadExtracted<T>(BackupFile file, object keyBag, Func<string, T> read)
         {
             string temp = Path.Combine(Path.GetTempPath(), string.Concat(Guid.NewGuid(), ".tmp"));
             try
             {
                 file.ExtractTo(temp, keyBag);
-                return GetTable(temp, sql, readOnly);
+                return read(temp);
             }
             finally
             {
