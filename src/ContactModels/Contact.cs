@@ -289,9 +289,8 @@ namespace App.Plist.Binary {
 			StringBuilder result = new StringBuilder();
 			foreach (Contact contact in contacts) {
 				result.Append("BEGIN:VCARD\nVERSION:3.0\n");
-				// FN is built from the nickname alone, so a contact without one gets an empty
-				// formatted name.
-				result.AppendFormat("FN;CHARSET=utf-8;{0:s}\n", VCardText.Encode(contact.Nickname));
+				// FN is the formatted name of ToString, which a non-empty nickname replaces.
+				result.AppendFormat("FN;CHARSET=utf-8;{0:s}\n", VCardText.Encode(contact.ToString()));
 
 				// The N value ends with a trailing ';' after the suffix, giving six parts where
 				// vCard uses five.
@@ -302,11 +301,11 @@ namespace App.Plist.Binary {
 				if (StringAndFileHelpers.ToStringOrEmpty(contact.Birthday).Length > 0) {
 					// Birthday is stored as DateTime.ToString text during reading and parsed again
 					// here, so this depends on ParseSQLDateTime accepting that format.
-					result.AppendFormat("BDAY:{0}\n", Database.ParseSQLDateTime(contact.Birthday));
+					result.AppendFormat("BDAY:{0:yyyy-MM-dd}\n", Database.ParseSQLDateTime(contact.Birthday));
 				}
 
 				foreach (PostalAddress address in contact.Addresses) {
-					result.AppendFormat("ADR;CHARSET=utf-8;TYPE={0};{1:s}\n", VCardText.Canonicalise(address.Kind).ToUpper(), VCardText.Encode(String.Format("{0};{1};{2};{3}", address.Street, address.City, address.State, address.Zip)));
+					result.AppendFormat("ADR;CHARSET=utf-8;TYPE={0};{1:s}\n", VCardText.Canonicalise(address.Kind).ToUpper(), VCardText.Encode(String.Format(";;{0};{1};{2};{3};{4}", address.Street, address.City, address.State, address.Zip, address.Country)));
 				}
 
 				foreach (EmailAddress email in contact.Emails) {
@@ -335,7 +334,7 @@ namespace App.Plist.Binary {
 				}
 
 				foreach (UrlEntry url in contact.Urls) {
-					result.AppendFormat("URL;{0}\n", url.Value);
+					result.AppendFormat("URL:{0}\n", url.Value);
 				}
 
 				result.AppendFormat("ORG;CHARSET=utf-8;{0:s}\n", VCardText.Encode(contact.Organization));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using App.Backup;
 using App.Data;
@@ -60,6 +61,33 @@ namespace Backups.Tests
             Assert.Contains(content, all.Replace(Path.DirectorySeparatorChar, '/'));
             Assert.Equal(6, Count(all, marker));
             Assert.Equal(4, Count(Export(backup, export, extension, AppStartup.FreeRestoreLimit), marker));
+        }
+
+        [Fact]
+        public void VCardPutsTheNameBirthdayAddressAndUrlInTheirFields()
+        {
+            string all = Export(new IosBackup(Backup.Value), "ContactsVcf", ".vcf", 1);
+            Assert.Contains("FN;CHARSET=utf-8;ENCODING=QUOTED-PRINTABLE: First1 Last1  (Org \"1\")\n", all);
+            Assert.Contains("BDAY:2000-01-02\n", all);
+            Assert.Contains("ADR;CHARSET=utf-8;TYPE=HOME;ENCODING=QUOTED-PRINTABLE:;;1 Main St;London;;SW1A 1AA;UK\n", all);
+            Assert.Contains("URL:http://example.com/1\n", all);
+        }
+
+        [Fact]
+        public void CellLocationsAreReadTheSameUnderACommaDecimalCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                IosBackup backup = new IosBackup(Backup.Value);
+                Assert.Contains("2010-12-01 00:00:00,51.1,-0.125\n", Export(backup, "CellLocations", ".csv", 1));
+                Assert.Contains("2010-12-01 00:00:00,-33.1,151.25\n", Export(backup, "CdmaCellLocations", ".csv", 1));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace Backups.Tests
 
         /// <summary>
         /// Contacts "First{i} Last{i}" with a mobile phone +4420794600{i:d2}, and contact {i}'s photo
-        /// bytes {i, 1, 2}.
+        /// bytes {i, 1, 2}; contact 1 also has a home address and a URL.
         /// </summary>
         public static byte[] Contacts(int count)
         {
@@ -68,7 +68,10 @@ namespace Backups.Tests
                 "CREATE TABLE ABMultiValueEntry (parent_id INTEGER, key INTEGER, value TEXT)",
                 "CREATE TABLE ABMultiValueEntryKey (value TEXT)",
                 "CREATE TABLE ABRecent (date INTEGER, name TEXT, property INTEGER, value TEXT)",
-                "INSERT INTO ABMultiValueLabel (value) VALUES ('_$!<Mobile>!$_')",
+                "INSERT INTO ABMultiValueLabel (value) VALUES ('_$!<Mobile>!$_'), ('_$!<Home>!$_')",
+                "INSERT INTO ABMultiValueEntryKey (value) VALUES ('Street'), ('City'), ('State'), ('ZIP'), ('Country')",
+                "INSERT INTO ABMultiValue (UID, record_id, property, label, value) VALUES (100, 1, 5, 2, NULL), (101, 1, 22, NULL, 'http://example.com/1')",
+                "INSERT INTO ABMultiValueEntry (parent_id, key, value) VALUES (100, 1, '1 Main St'), (100, 2, 'London'), (100, 4, 'SW1A 1AA'), (100, 5, 'UK')",
                 "INSERT INTO ABPerson (ROWID, First, Last, Organization, Birthday) VALUES " + Rows(count, "({0}, 'First{0}', 'Last{0}', 'Org \"{0}\"', '-31536000')"),
                 "INSERT INTO ABMultiValue (record_id, property, label, value) VALUES " + Rows(count, "({0}, 3, 1, '+4420794600{0:d2}')"));
         }

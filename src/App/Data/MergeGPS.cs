@@ -37,8 +37,8 @@ namespace App.Export
 					string rawLon = rawSet[2];
 					decimal lat = 0;
 					decimal lon = 0;
-					Decimal.TryParse(rawLat, out lat);
-					Decimal.TryParse(rawLon, out lon);
+					Decimal.TryParse(rawLat, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out lat);
+					Decimal.TryParse(rawLon, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out lon);
 					results.Add(new LocationPoint(Database.PosixTimeMsToDateTime(rawSet[0]), lat, lon));
 				}
 			}
@@ -58,8 +58,8 @@ namespace App.Export
 					string rawLon = rawSet[2];
 					decimal lat = 0;
 					decimal lon = 0;
-					Decimal.TryParse(rawLat, out lat);
-					Decimal.TryParse(rawLon, out lon);
+					Decimal.TryParse(rawLat, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out lat);
+					Decimal.TryParse(rawLon, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out lon);
 					results.Add(new LocationPoint(Database.PosixTimeMsToDateTime(rawSet[0]), lat, lon));
 				}
 			}
