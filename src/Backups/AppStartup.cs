@@ -10,8 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Heijden.DNS;
-using ns0;
-using ns6;
 using App.Data;
 using App.Export;
 using App.Resources;

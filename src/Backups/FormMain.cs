@@ -11,12 +11,11 @@ using App.Data;
 using App.Export;
 using App.Plist.Binary;
 using App.Resources;
-using Backups;
 using Calendar;
 using ContactModels;
 using Exporters;
 
-namespace ns0
+namespace Backups
 {
     /// <summary>
     /// The main window: the backups found in the default folder, the details and files of the

@@ -1,6 +1,6 @@
 using System;
 
-namespace ns6
+namespace Backups
 {
     internal static class VersionChecker
     {

@@ -2,8 +2,6 @@ using System.Windows.Forms;
 using Backups;
 using CalendarExport;
 using Exporters;
-using ns0;
-using ns6;
 using Xunit;
 
 // The forms share one WinForms driver and AppStartup's static state, so the tests run one at a time.
