@@ -10,7 +10,7 @@ namespace Backups
         /// <summary>
         /// True when not on Windows.
         /// </summary>
-        public static bool smethod_0()
+        public static bool IsUnix()
         {
             PlatformID platform = Environment.OSVersion.Platform;
             return platform == PlatformID.Unix || platform == PlatformID.MacOSX;

@@ -141,7 +141,7 @@ namespace Backups
             {
                 try
                 {
-                    mDictionary = PListDocument.smethod_0(string.Concat(path, System.IO.Path.DirectorySeparatorChar, "Info.plist"));
+                    mDictionary = PListDocument.FromFile(string.Concat(path, System.IO.Path.DirectorySeparatorChar, "Info.plist"));
                 }
                 catch (CorruptBackupException)
                 {
@@ -156,7 +156,7 @@ namespace Backups
             {
                 try
                 {
-                    manifestPlist = PListDocument.smethod_0(string.Concat(path, System.IO.Path.DirectorySeparatorChar, "Manifest.plist"));
+                    manifestPlist = PListDocument.FromFile(string.Concat(path, System.IO.Path.DirectorySeparatorChar, "Manifest.plist"));
                 }
                 catch (CorruptBackupException)
                 {
@@ -171,7 +171,7 @@ namespace Backups
             {
                 try
                 {
-                    statusPlist = PListDocument.smethod_0(string.Concat(path, System.IO.Path.DirectorySeparatorChar, "Status.plist"));
+                    statusPlist = PListDocument.FromFile(string.Concat(path, System.IO.Path.DirectorySeparatorChar, "Status.plist"));
                 }
                 catch (CorruptBackupException)
                 {
@@ -184,41 +184,41 @@ namespace Backups
             }
             if (manifestPlist != null)
             {
-                if (manifestPlist.method_0().ContainsKey("AuthSignature"))
+                if (manifestPlist.GetRoot().ContainsKey("AuthSignature"))
                 {
-                    this.AuthSignature = (byte[])manifestPlist.method_0()["AuthSignature"].object_0;
+                    this.AuthSignature = (byte[])manifestPlist.GetRoot()["AuthSignature"].Value;
                 }
-                if (manifestPlist.method_0().ContainsKey("AuthData"))
+                if (manifestPlist.GetRoot().ContainsKey("AuthData"))
                 {
-                    this.AuthData = (byte[])manifestPlist.method_0()["AuthData"].object_0;
+                    this.AuthData = (byte[])manifestPlist.GetRoot()["AuthData"].Value;
                 }
-                if (manifestPlist.method_0().ContainsKey("Data"))
+                if (manifestPlist.GetRoot().ContainsKey("Data"))
                 {
-                    this.BackupData = (byte[])manifestPlist.method_0()["Data"].object_0;
+                    this.BackupData = (byte[])manifestPlist.GetRoot()["Data"].Value;
                 }
-                if (manifestPlist.method_0().ContainsKey("AuthVersion"))
+                if (manifestPlist.GetRoot().ContainsKey("AuthVersion"))
                 {
-                    this.AuthVersion = (string)manifestPlist.method_0()["AuthVersion"].object_0;
+                    this.AuthVersion = (string)manifestPlist.GetRoot()["AuthVersion"].Value;
                 }
-                if (manifestPlist.method_0().ContainsKey("IsEncrypted"))
+                if (manifestPlist.GetRoot().ContainsKey("IsEncrypted"))
                 {
-                    Type type = manifestPlist.method_0()["IsEncrypted"].object_0.GetType();
+                    Type type = manifestPlist.GetRoot()["IsEncrypted"].Value.GetType();
                     Type boolType = typeof(bool);
                     if (type == boolType)
                     {
-                        this.Encrypted = (bool)manifestPlist.method_0()["IsEncrypted"].object_0;
+                        this.Encrypted = (bool)manifestPlist.GetRoot()["IsEncrypted"].Value;
                     }
                     else
                     {
                         // IsEncrypted can arrive as a plist integer instead of a boolean, so only
                         // the integer 1 is read as encrypted. A non-long value here makes the
                         // unboxing cast throw.
-                        this.Encrypted = (long)manifestPlist.method_0()["IsEncrypted"].object_0 == (long)1;
+                        this.Encrypted = (long)manifestPlist.GetRoot()["IsEncrypted"].Value == (long)1;
                     }
                 }
-                if (manifestPlist.method_0().ContainsKey("BackupKeyBag"))
+                if (manifestPlist.GetRoot().ContainsKey("BackupKeyBag"))
                 {
-                    byte[] keyBag = (byte[])manifestPlist.method_0()["BackupKeyBag"].object_0;
+                    byte[] keyBag = (byte[])manifestPlist.GetRoot()["BackupKeyBag"].Value;
                     this.KeyBag = new BackupKeys();
                     ((BackupKeys)this.KeyBag).method_1(keyBag);
                     int saltIndex = StringAndFileHelpers.IndexOfBytes(keyBag, System.Text.Encoding.ASCII.GetBytes("SALT"));
@@ -244,28 +244,28 @@ namespace Backups
             }
             if (mDictionary != null)
             {
-                if (mDictionary.method_0().ContainsKey("Last Backup Date"))
+                if (mDictionary.GetRoot().ContainsKey("Last Backup Date"))
                 {
-                    this.LastBackupDate = (DateTime)mDictionary.method_0()["Last Backup Date"].object_0;
+                    this.LastBackupDate = (DateTime)mDictionary.GetRoot()["Last Backup Date"].Value;
                 }
-                if (mDictionary.method_0().ContainsKey("Serial Number"))
+                if (mDictionary.GetRoot().ContainsKey("Serial Number"))
                 {
-                    this.SerialNumber = (string)mDictionary.method_0()["Serial Number"].object_0;
+                    this.SerialNumber = (string)mDictionary.GetRoot()["Serial Number"].Value;
                 }
-                if (mDictionary.method_0().ContainsKey("Device Name"))
+                if (mDictionary.GetRoot().ContainsKey("Device Name"))
                 {
-                    this.DeviceName = (string)mDictionary.method_0()["Device Name"].object_0;
+                    this.DeviceName = (string)mDictionary.GetRoot()["Device Name"].Value;
                 }
-                if (mDictionary.method_0().ContainsKey("Product Version"))
+                if (mDictionary.GetRoot().ContainsKey("Product Version"))
                 {
-                    this.ProductVersion = (string)mDictionary.method_0()["Product Version"].object_0;
+                    this.ProductVersion = (string)mDictionary.GetRoot()["Product Version"].Value;
                 }
-                if (mDictionary.method_0().ContainsKey("IMEI"))
+                if (mDictionary.GetRoot().ContainsKey("IMEI"))
                 {
-                    this.Imei = (string)mDictionary.method_0()["IMEI"].object_0;
+                    this.Imei = (string)mDictionary.GetRoot()["IMEI"].Value;
                 }
-                if (mDictionary.method_0().ContainsKey("Product Type"))
-                    this.ProductType = (string)mDictionary.method_0()["Product Type"].object_0;
+                if (mDictionary.GetRoot().ContainsKey("Product Type"))
+                    this.ProductType = (string)mDictionary.GetRoot()["Product Type"].Value;
                 if (this.ProductType == "iPhone1,1")
                 {
                     this.ProductType = "iPhone";
@@ -300,21 +300,21 @@ namespace Backups
                 // Status is checked in a fixed order, and only the first key present decides. For
                 // example, a "Backup Success" of false stops the check even when StatusName says
                 // "finished".
-                if (statusPlist.method_0().ContainsKey("Backup Success"))
+                if (statusPlist.GetRoot().ContainsKey("Backup Success"))
                 {
-                    if ((bool)statusPlist.method_0()["Backup Success"].object_0)
+                    if ((bool)statusPlist.GetRoot()["Backup Success"].Value)
                     {
                         this.BackupSucceeded = true;
                     }
                 }
-                else if (statusPlist.method_0().ContainsKey("StatusName"))
+                else if (statusPlist.GetRoot().ContainsKey("StatusName"))
                 {
-                    if ((string)statusPlist.method_0()["StatusName"].object_0 == "finished")
+                    if ((string)statusPlist.GetRoot()["StatusName"].Value == "finished")
                     {
                         this.BackupSucceeded = true;
                     }
                 }
-                else if (statusPlist.method_0().ContainsKey("SnapshotState") && (string)statusPlist.method_0()["SnapshotState"].object_0 == "finished")
+                else if (statusPlist.GetRoot().ContainsKey("SnapshotState") && (string)statusPlist.GetRoot()["SnapshotState"].Value == "finished")
                 {
                     this.BackupSucceeded = true;
                 }
@@ -387,9 +387,9 @@ namespace Backups
 		public static string GetDefaultBackupPath()
 		{
 			string str = string.Concat(new object[] { System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), System.IO.Path.DirectorySeparatorChar, "Apple Computer", System.IO.Path.DirectorySeparatorChar, "MobileSync", System.IO.Path.DirectorySeparatorChar, "Backup", System.IO.Path.DirectorySeparatorChar });
-			// Uses the Windows roaming profile path when it exists or when smethod_0 returns
-			// false. Otherwise it uses the home Library path.
-			if (System.IO.Directory.Exists(str) || !ComputerInfo.smethod_0())
+			// Uses the Windows roaming profile path when it exists or when not on Unix or macOS.
+			// Otherwise it uses the home Library path.
+			if (System.IO.Directory.Exists(str) || !ComputerInfo.IsUnix())
 			{
 				return str;
 			}

@@ -76,22 +76,22 @@ namespace Backups.Tests
                 { "small", 200 }, { "large", -5000000000L }, { "real", 2.5 }, { "date", date }, { "data", data },
                 { "dict", new Dictionary<string, object> { { "inner", "x" } } }, { "array", new List<object> { 1, "two" } },
             };
-            Dictionary<string, PListValue> root = PListDocument.FromBytes(BackupFixture.BinaryPlist(plist)).method_0();
+            Dictionary<string, PListValue> root = PListDocument.FromBytes(BackupFixture.BinaryPlist(plist)).GetRoot();
 
-            Assert.Equal("a string longer than fifteen", root["ascii"].object_0);
-            Assert.Equal("Zoë", root["unicode"].object_0);
-            Assert.Equal(true, root["yes"].object_0);
-            Assert.Equal(false, root["no"].object_0);
-            Assert.Equal(200L, root["small"].object_0);
-            Assert.Equal(-5000000000L, root["large"].object_0);
-            Assert.Equal(2.5, root["real"].object_0);
-            Assert.Equal(date, root["date"].object_0);
-            Assert.Equal(DateTimeKind.Utc, ((DateTime)root["date"].object_0).Kind);
-            Assert.Equal(data, root["data"].object_0);
-            Assert.Equal("x", ((Dictionary<string, PListValue>)root["dict"].object_0)["inner"].object_0);
-            List<PListValue> array = (List<PListValue>)root["array"].object_0;
-            Assert.Equal(1L, array[0].object_0);
-            Assert.Equal("two", array[1].object_0);
+            Assert.Equal("a string longer than fifteen", root["ascii"].Value);
+            Assert.Equal("Zoë", root["unicode"].Value);
+            Assert.Equal(true, root["yes"].Value);
+            Assert.Equal(false, root["no"].Value);
+            Assert.Equal(200L, root["small"].Value);
+            Assert.Equal(-5000000000L, root["large"].Value);
+            Assert.Equal(2.5, root["real"].Value);
+            Assert.Equal(date, root["date"].Value);
+            Assert.Equal(DateTimeKind.Utc, ((DateTime)root["date"].Value).Kind);
+            Assert.Equal(data, root["data"].Value);
+            Assert.Equal("x", ((Dictionary<string, PListValue>)root["dict"].Value)["inner"].Value);
+            List<PListValue> array = (List<PListValue>)root["array"].Value;
+            Assert.Equal(1L, array[0].Value);
+            Assert.Equal("two", array[1].Value);
         }
 
         [Fact]

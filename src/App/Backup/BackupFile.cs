@@ -51,13 +51,13 @@ namespace App.Backup
         /// </summary>
         public static BackupFile ParseBackupFile(string infoPath)
         {
-            Dictionary<string, PListValue> info = PListDocument.smethod_0(infoPath).method_0();
+            Dictionary<string, PListValue> info = PListDocument.FromFile(infoPath).GetRoot();
             BackupFile file = new BackupFile();
             if (info.ContainsKey("Metadata"))
             {
                 try
                 {
-                    info = PListDocument.FromBytes(info["Metadata"].object_0 as byte[]).method_0();
+                    info = PListDocument.FromBytes(info["Metadata"].Value as byte[]).GetRoot();
                 }
                 catch (CorruptBackupException ex)
                 {
@@ -68,14 +68,14 @@ namespace App.Backup
             }
             else if (info.ContainsKey("Data"))
             {
-                file.data = info["Data"].object_0 as byte[];
+                file.data = info["Data"].Value as byte[];
                 file.SourcePath = infoPath;
             }
             if (!info.ContainsKey("Path") || !info.ContainsKey("Domain") || file.SourcePath == null)
             {
                 throw new BackupParseException(infoPath + " does not describe a backup file");
             }
-            file.relativePath = (string)info["Path"].object_0;
+            file.relativePath = (string)info["Path"].Value;
             return file;
         }
 

@@ -16,11 +16,11 @@ namespace Manifest
     /// </summary>
     sealed class PListValue
     {
-        public object object_0;
+        public object Value;
 
         public PListValue(object value)
         {
-            this.object_0 = value;
+            this.Value = value;
         }
     }
 
@@ -35,7 +35,7 @@ namespace Manifest
         /// Reads a plist file. File errors pass on as they are; content that isn't a plist
         /// dictionary becomes CorruptBackupException.
         /// </summary>
-        public static PListDocument smethod_0(string path)
+        public static PListDocument FromFile(string path)
         {
             return FromBytes(File.ReadAllBytes(path));
         }
@@ -60,7 +60,7 @@ namespace Manifest
                     }
                     value = ReadXmlValue(node);
                 }
-                document.root = (Dictionary<string, PListValue>)value.object_0;
+                document.root = (Dictionary<string, PListValue>)value.Value;
             }
             catch (Exception ex)
             {
@@ -72,7 +72,7 @@ namespace Manifest
         /// <summary>
         /// The root dictionary.
         /// </summary>
-        public Dictionary<string, PListValue> method_0()
+        public Dictionary<string, PListValue> GetRoot()
         {
             return this.root;
         }

@@ -158,7 +158,7 @@ namespace App.Plist.Binary
                     Dictionary<string, PListValue> dict = new Dictionary<string, PListValue>();
                     for (long i = 0; i < count; i++)
                     {
-                        dict[(string)this.ReadObject(keys[i]).object_0] = this.ReadObject(values[i]);
+                        dict[(string)this.ReadObject(keys[i]).Value] = this.ReadObject(values[i]);
                     }
                     return new PListValue(dict);
                 default:
