@@ -220,7 +220,7 @@ namespace Backups
                 {
                     byte[] keyBag = (byte[])manifestPlist.GetRoot()["BackupKeyBag"].Value;
                     this.KeyBag = new BackupKeys();
-                    ((BackupKeys)this.KeyBag).method_1(keyBag);
+                    ((BackupKeys)this.KeyBag).Load(keyBag);
                     int saltIndex = StringAndFileHelpers.IndexOfBytes(keyBag, System.Text.Encoding.ASCII.GetBytes("SALT"));
                     int iterIndex = StringAndFileHelpers.IndexOfBytes(keyBag, System.Text.Encoding.ASCII.GetBytes("ITER"));
                     int wrappedKeyIndex = StringAndFileHelpers.IndexOfBytes(keyBag, System.Text.Encoding.ASCII.GetBytes("WPKY"));
@@ -649,7 +649,7 @@ namespace Backups
 				}
 				try
 				{
-					this.CallCount = int.Parse(Database.smethod_4(this.GetCallFile(), this.KeyBag, "SELECT COUNT(rowid) FROM call", true)[0][0]);
+					this.CallCount = int.Parse(Database.GetExtractedTable(this.GetCallFile(), this.KeyBag, "SELECT COUNT(rowid) FROM call", true)[0][0]);
 					return this.CallCount;
 				}
 				catch (System.IO.IOException)
@@ -678,7 +678,7 @@ namespace Backups
 				}
 				try
 				{
-					this.MessageCount = int.Parse(Database.smethod_4(this.GetMessageFile(), this.KeyBag, "SELECT COUNT(rowid) FROM message", true)[0][0]);
+					this.MessageCount = int.Parse(Database.GetExtractedTable(this.GetMessageFile(), this.KeyBag, "SELECT COUNT(rowid) FROM message", true)[0][0]);
 					return this.MessageCount;
 				}
 				catch (System.IO.IOException)
@@ -707,7 +707,7 @@ namespace Backups
 				}
 				try
 				{
-					this.ContactCount = int.Parse(Database.smethod_4(this.GetContactFile(), this.KeyBag, "SELECT COUNT(rowid) FROM abperson", true)[0][0]);
+					this.ContactCount = int.Parse(Database.GetExtractedTable(this.GetContactFile(), this.KeyBag, "SELECT COUNT(rowid) FROM abperson", true)[0][0]);
 					return this.ContactCount;
 				}
 				catch (System.IO.IOException)
@@ -740,12 +740,12 @@ namespace Backups
 					// the older "event" table.
 					if (string.Compare(this.ProductVersion, "5") >= 0)
 					{
-						this.EventCount = int.Parse(Database.smethod_4(this.GetCalendarFile(), this.KeyBag, "SELECT COUNT(rowid) FROM calendaritem", true)[0][0]);
+						this.EventCount = int.Parse(Database.GetExtractedTable(this.GetCalendarFile(), this.KeyBag, "SELECT COUNT(rowid) FROM calendaritem", true)[0][0]);
 						return this.EventCount;
 					}
 					else
 					{
-						this.EventCount = int.Parse(Database.smethod_4(this.GetCalendarFile(), this.KeyBag, "SELECT COUNT(rowid) FROM event", true)[0][0]);
+						this.EventCount = int.Parse(Database.GetExtractedTable(this.GetCalendarFile(), this.KeyBag, "SELECT COUNT(rowid) FROM event", true)[0][0]);
 						return this.EventCount;
 					}
 				}
@@ -777,7 +777,7 @@ namespace Backups
 				{
 					// Version 4 and later notes are counted by creation date in znote, and older
 					// ones by rowid in note.
-					this.NoteCount = int.Parse(Database.smethod_4(this.GetNoteFile(), this.KeyBag, (this.ProductVersion[0] >= '4' ? "SELECT COUNT(zcreationdate) FROM znote" : "SELECT COUNT(rowid) FROM note"), true)[0][0]);
+					this.NoteCount = int.Parse(Database.GetExtractedTable(this.GetNoteFile(), this.KeyBag, (this.ProductVersion[0] >= '4' ? "SELECT COUNT(zcreationdate) FROM znote" : "SELECT COUNT(rowid) FROM note"), true)[0][0]);
 					return this.NoteCount;
 				}
 				catch (System.IO.IOException)
@@ -812,7 +812,7 @@ namespace Backups
 			{
 				try
 				{
-					gsmCount = int.Parse(Database.smethod_4(this.GetCellLocationFile(), this.KeyBag, "SELECT COUNT(Timestamp) FROM CellLocation", true)[0][0]);
+					gsmCount = int.Parse(Database.GetExtractedTable(this.GetCellLocationFile(), this.KeyBag, "SELECT COUNT(Timestamp) FROM CellLocation", true)[0][0]);
 				}
 				catch (System.IO.IOException)
 				{
@@ -832,7 +832,7 @@ namespace Backups
 				}
 				try
 				{
-					cdmaCount = int.Parse(Database.smethod_4(this.GetCellLocationFile(), this.KeyBag, "SELECT COUNT(Timestamp) FROM CdmaCellLocation", true)[0][0]);
+					cdmaCount = int.Parse(Database.GetExtractedTable(this.GetCellLocationFile(), this.KeyBag, "SELECT COUNT(Timestamp) FROM CdmaCellLocation", true)[0][0]);
 				}
 				catch (System.IO.IOException)
 				{
@@ -985,7 +985,7 @@ namespace Backups
 			try
 			{
 				this.GetMessageFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_1(destination, str, format);
+				BackupExporter.ExportMessages(destination, str, format);
 			}
 			finally
 			{
@@ -999,7 +999,7 @@ namespace Backups
 			try
 			{
 				this.GetCalendarFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_5(destination, str, format);
+				BackupExporter.ExportCalendarItems(destination, str, format);
 			}
 			finally
 			{
@@ -1013,7 +1013,7 @@ namespace Backups
 			try
 			{
 				this.GetCalendarFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_2(destination, str, format);
+				BackupExporter.ExportEvents(destination, str, format);
 			}
 			finally
 			{
@@ -1027,7 +1027,7 @@ namespace Backups
 			try
 			{
 				this.GetCellLocationFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_3(destination, str, format);
+				BackupExporter.ExportCellLocations(destination, str, format);
 			}
 			finally
 			{
@@ -1041,7 +1041,7 @@ namespace Backups
 			try
 			{
 				this.GetCellLocationFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_4(destination, str, format);
+				BackupExporter.ExportCdmaCellLocations(destination, str, format);
 			}
 			finally
 			{
@@ -1055,7 +1055,7 @@ namespace Backups
 			try
 			{
 				this.GetNoteFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_6(destination, str, this.ProductVersion, format);
+				BackupExporter.ExportNotes(destination, str, this.ProductVersion, format);
 			}
 			finally
 			{
@@ -1069,7 +1069,7 @@ namespace Backups
 			try
 			{
 				this.GetContactFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_8(destination, str, format);
+				BackupExporter.ExportContacts(destination, str, format);
 			}
 			finally
 			{
@@ -1083,7 +1083,7 @@ namespace Backups
 			try
 			{
 				this.GetFileByHash(ContactImagesFile).ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_9(destination, str, format);
+				BackupExporter.ExportContactPhotos(destination, str, format);
 			}
 			finally
 			{
@@ -1097,7 +1097,7 @@ namespace Backups
 			try
 			{
 				this.GetContactFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_7(destination, str, format);
+				BackupExporter.ExportContactsVcf(destination, str, format);
 			}
 			finally
 			{
@@ -1111,7 +1111,7 @@ namespace Backups
 			try
 			{
 				this.GetCallFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.smethod_10(destination, str, format);
+				BackupExporter.ExportCallHistory(destination, str, format);
 			}
 			finally
 			{

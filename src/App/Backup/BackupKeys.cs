@@ -31,7 +31,7 @@ namespace App.Backup
         /// Reads the records (4-byte tag, 4-byte big-endian length, value). Those before the
         /// second UUID describe the bag; each later UUID opens one protection class.
         /// </summary>
-        public void method_1(byte[] keyBag)
+        public void Load(byte[] keyBag)
         {
             MemoryStream stream = new MemoryStream(keyBag, false);
             int uuidCount = 0;

@@ -29,7 +29,7 @@ namespace App.Data
         /// <summary>
         /// Queries the backup file through a temp copy.
         /// </summary>
-        public static Dictionary<int, string[]> smethod_4(BackupFile file, object keyBag, string sql, bool readOnly)
+        public static Dictionary<int, string[]> GetExtractedTable(BackupFile file, object keyBag, string sql, bool readOnly)
         {
             return ReadExtracted(file, keyBag, temp => GetTable(temp, sql, readOnly));
         }

@@ -18,7 +18,7 @@ namespace App.Export
         /// <summary>
         /// Messages as CSV.
         /// </summary>
-        public static void smethod_1(string destination, string db, int limit)
+        public static void ExportMessages(string destination, string db, int limit)
         {
             Write(destination, MessageExporter.BuildMessagesCsv(Limit(MessageExporter.ReadMessages(db), limit)));
         }
@@ -26,7 +26,7 @@ namespace App.Export
         /// <summary>
         /// Calendar events as CSV.
         /// </summary>
-        public static void smethod_2(string destination, string db, int limit)
+        public static void ExportEvents(string destination, string db, int limit)
         {
             Write(destination, CalendarFormat.BuildEventsCsv(Limit(CalendarFormat.ReadEvents(db), limit)));
         }
@@ -34,7 +34,7 @@ namespace App.Export
         /// <summary>
         /// GSM cell locations, as KML for a .kml destination and as CSV otherwise.
         /// </summary>
-        public static void smethod_3(string destination, string db, int limit)
+        public static void ExportCellLocations(string destination, string db, int limit)
         {
             WriteLocations(destination, Limit(LocationExporter.ReadCellLocations(db), limit));
         }
@@ -42,7 +42,7 @@ namespace App.Export
         /// <summary>
         /// CDMA cell locations, as KML for a .kml destination and as CSV otherwise.
         /// </summary>
-        public static void smethod_4(string destination, string db, int limit)
+        public static void ExportCdmaCellLocations(string destination, string db, int limit)
         {
             WriteLocations(destination, Limit(LocationExporter.ReadCdmaLocations(db), limit));
         }
@@ -50,7 +50,7 @@ namespace App.Export
         /// <summary>
         /// Calendar events as iCalendar.
         /// </summary>
-        public static void smethod_5(string destination, string db, int limit)
+        public static void ExportCalendarItems(string destination, string db, int limit)
         {
             Write(destination, CalendarFormat.BuildCalendar(Limit(CalendarFormat.ReadEvents(db), limit)));
         }
@@ -58,7 +58,7 @@ namespace App.Export
         /// <summary>
         /// Notes as CSV, read from the table layout of the version, as GetNoteCount does.
         /// </summary>
-        public static void smethod_6(string destination, string db, string productVersion, int limit)
+        public static void ExportNotes(string destination, string db, string productVersion, int limit)
         {
             Dictionary<int, string[]> rows = Database.GetTable(db, productVersion[0] >= '4'
                 ? "SELECT ZNOTE.ZCREATIONDATE, ZNOTE.ZTITLE, ZNOTEBODY.ZCONTENT FROM ZNOTE LEFT OUTER JOIN ZNOTEBODY ON ZNOTEBODY.ZOWNER = ZNOTE.Z_PK"
@@ -78,7 +78,7 @@ namespace App.Export
         /// <summary>
         /// Contacts as vCards.
         /// </summary>
-        public static void smethod_7(string destination, string db, int limit)
+        public static void ExportContactsVcf(string destination, string db, int limit)
         {
             Write(destination, ContactReader.BuildVCards(Limit(ContactReader.ReadContacts(db), limit)));
         }
@@ -86,7 +86,7 @@ namespace App.Export
         /// <summary>
         /// Contacts as CSV.
         /// </summary>
-        public static void smethod_8(string destination, string db, int limit)
+        public static void ExportContacts(string destination, string db, int limit)
         {
             Write(destination, ContactReader.BuildContactsCsv(Limit(ContactReader.ReadContacts(db), limit)));
         }
@@ -95,7 +95,7 @@ namespace App.Export
         /// Contact photos into the destination folder, one record_id.jpg each; a name already
         /// taken gets a number, so nothing is overwritten.
         /// </summary>
-        public static void smethod_9(string destination, string db, int limit)
+        public static void ExportContactPhotos(string destination, string db, int limit)
         {
             Directory.CreateDirectory(destination);
             Dictionary<int, string[]> rows = Database.GetTable(db, "SELECT record_id, data FROM ABFullSizeImage", true);
@@ -109,7 +109,7 @@ namespace App.Export
         /// <summary>
         /// Call history as CSV.
         /// </summary>
-        public static void smethod_10(string destination, string db, int limit)
+        public static void ExportCallHistory(string destination, string db, int limit)
         {
             Write(destination, CallExporter.BuildCallsCsv(Limit(CallExporter.ReadCalls(db), limit)));
         }
