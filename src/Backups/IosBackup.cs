@@ -132,7 +132,7 @@ namespace Backups
 		    this.EventCount = -1;
 		    this.CellLocationCount = -1;
 		    this.BackupPath = path;
-		    PListDocument mDictionary = null;
+		    PListDocument infoPlist = null;
 		    PListDocument manifestPlist = null;
 		    PListDocument statusPlist = null;
             // Each of the three plists is optional. A missing or corrupt one is only logged and
@@ -141,7 +141,7 @@ namespace Backups
             {
                 try
                 {
-                    mDictionary = PListDocument.FromFile(string.Concat(path, System.IO.Path.DirectorySeparatorChar, "Info.plist"));
+                    infoPlist = PListDocument.FromFile(string.Concat(path, System.IO.Path.DirectorySeparatorChar, "Info.plist"));
                 }
                 catch (CorruptBackupException)
                 {
@@ -202,9 +202,7 @@ namespace Backups
                 }
                 if (manifestPlist.GetRoot().ContainsKey("IsEncrypted"))
                 {
-                    Type type = manifestPlist.GetRoot()["IsEncrypted"].Value.GetType();
-                    Type boolType = typeof(bool);
-                    if (type == boolType)
+                    if (manifestPlist.GetRoot()["IsEncrypted"].Value.GetType() == typeof(bool))
                     {
                         this.Encrypted = (bool)manifestPlist.GetRoot()["IsEncrypted"].Value;
                     }
@@ -213,7 +211,7 @@ namespace Backups
                         // IsEncrypted can arrive as a plist integer instead of a boolean, so only
                         // the integer 1 is read as encrypted. A non-long value here makes the
                         // unboxing cast throw.
-                        this.Encrypted = (long)manifestPlist.GetRoot()["IsEncrypted"].Value == (long)1;
+                        this.Encrypted = (long)manifestPlist.GetRoot()["IsEncrypted"].Value == 1;
                     }
                 }
                 if (manifestPlist.GetRoot().ContainsKey("BackupKeyBag"))
@@ -242,30 +240,30 @@ namespace Backups
                     this.WrappedKey = StringAndFileHelpers.GetByteRange(keyBag, checked(wrappedKeyIndex + 4 + 4), wrappedKeyLength);
                 }
             }
-            if (mDictionary != null)
+            if (infoPlist != null)
             {
-                if (mDictionary.GetRoot().ContainsKey("Last Backup Date"))
+                if (infoPlist.GetRoot().ContainsKey("Last Backup Date"))
                 {
-                    this.LastBackupDate = (DateTime)mDictionary.GetRoot()["Last Backup Date"].Value;
+                    this.LastBackupDate = (DateTime)infoPlist.GetRoot()["Last Backup Date"].Value;
                 }
-                if (mDictionary.GetRoot().ContainsKey("Serial Number"))
+                if (infoPlist.GetRoot().ContainsKey("Serial Number"))
                 {
-                    this.SerialNumber = (string)mDictionary.GetRoot()["Serial Number"].Value;
+                    this.SerialNumber = (string)infoPlist.GetRoot()["Serial Number"].Value;
                 }
-                if (mDictionary.GetRoot().ContainsKey("Device Name"))
+                if (infoPlist.GetRoot().ContainsKey("Device Name"))
                 {
-                    this.DeviceName = (string)mDictionary.GetRoot()["Device Name"].Value;
+                    this.DeviceName = (string)infoPlist.GetRoot()["Device Name"].Value;
                 }
-                if (mDictionary.GetRoot().ContainsKey("Product Version"))
+                if (infoPlist.GetRoot().ContainsKey("Product Version"))
                 {
-                    this.ProductVersion = (string)mDictionary.GetRoot()["Product Version"].Value;
+                    this.ProductVersion = (string)infoPlist.GetRoot()["Product Version"].Value;
                 }
-                if (mDictionary.GetRoot().ContainsKey("IMEI"))
+                if (infoPlist.GetRoot().ContainsKey("IMEI"))
                 {
-                    this.Imei = (string)mDictionary.GetRoot()["IMEI"].Value;
+                    this.Imei = (string)infoPlist.GetRoot()["IMEI"].Value;
                 }
-                if (mDictionary.GetRoot().ContainsKey("Product Type"))
-                    this.ProductType = (string)mDictionary.GetRoot()["Product Type"].Value;
+                if (infoPlist.GetRoot().ContainsKey("Product Type"))
+                    this.ProductType = (string)infoPlist.GetRoot()["Product Type"].Value;
                 if (this.ProductType == "iPhone1,1")
                 {
                     this.ProductType = "iPhone";
@@ -386,15 +384,14 @@ namespace Backups
 
 		public static string GetDefaultBackupPath()
 		{
-			string str = string.Concat(new object[] { System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), System.IO.Path.DirectorySeparatorChar, "Apple Computer", System.IO.Path.DirectorySeparatorChar, "MobileSync", System.IO.Path.DirectorySeparatorChar, "Backup", System.IO.Path.DirectorySeparatorChar });
+			string roamingPath = string.Concat(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), System.IO.Path.DirectorySeparatorChar, "Apple Computer", System.IO.Path.DirectorySeparatorChar, "MobileSync", System.IO.Path.DirectorySeparatorChar, "Backup", System.IO.Path.DirectorySeparatorChar);
 			// Uses the Windows roaming profile path when it exists or when not on Unix or macOS.
 			// Otherwise it uses the home Library path.
-			if (System.IO.Directory.Exists(str) || !ComputerInfo.IsUnix())
+			if (System.IO.Directory.Exists(roamingPath) || !ComputerInfo.IsUnix())
 			{
-				return str;
+				return roamingPath;
 			}
-			object[] objArray = new object[] { System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), System.IO.Path.DirectorySeparatorChar, "Library", System.IO.Path.DirectorySeparatorChar, "Application Support", System.IO.Path.DirectorySeparatorChar, "MobileSync", System.IO.Path.DirectorySeparatorChar, "Backup", System.IO.Path.DirectorySeparatorChar };
-			return string.Concat(objArray);
+			return string.Concat(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), System.IO.Path.DirectorySeparatorChar, "Library", System.IO.Path.DirectorySeparatorChar, "Application Support", System.IO.Path.DirectorySeparatorChar, "MobileSync", System.IO.Path.DirectorySeparatorChar, "Backup", System.IO.Path.DirectorySeparatorChar);
 		}
 
 		/// <summary>
@@ -469,11 +466,11 @@ namespace Backups
 		{
 			if (!this.IsVersionAbove201())
 			{
-				return string.Format("{0}{1}{2}{3}", new object[] { this.BackupPath, System.IO.Path.DirectorySeparatorChar, name, ".mdbackup" });
+				return string.Format("{0}{1}{2}{3}", this.BackupPath, System.IO.Path.DirectorySeparatorChar, name, ".mdbackup");
 			}
 			else
 			{
-				return string.Format("{0}{1}{2}{3}", new object[] { this.BackupPath, System.IO.Path.DirectorySeparatorChar, name, ".mdinfo" });
+				return string.Format("{0}{1}{2}{3}", this.BackupPath, System.IO.Path.DirectorySeparatorChar, name, ".mdinfo");
 			}
 		}
 
@@ -516,7 +513,7 @@ namespace Backups
                     }
                     catch (BackupParseException)
                     {
-                        Console.WriteLine(string.Concat(new string[] { "The file ", filePath, " could not be read, and it is probably not a backup file. The team would love to try and fix this." }));
+                        Console.WriteLine(string.Concat("The file ", filePath, " could not be read, and it is probably not a backup file. The team would love to try and fix this."));
                     }
                     catch (System.IO.FileNotFoundException)
                     {
@@ -528,7 +525,7 @@ namespace Backups
                     }
                     catch (System.IO.IOException ex)
                     {
-                        Console.WriteLine(string.Concat(new string[] { "The file ", filePath, " could not be read (\"", ex.Message, "\"). Perhaps it is open in another program or iTunes is overwriting your backup." }));
+                        Console.WriteLine(string.Concat("The file ", filePath, " could not be read (\"", ex.Message, "\"). Perhaps it is open in another program or iTunes is overwriting your backup."));
                     }
 				}
 			}
@@ -544,7 +541,7 @@ namespace Backups
 		{
 			if (this.PhotoFiles == null)
 			{
-				List<BackupFile> structs = new List<BackupFile>();
+				List<BackupFile> files = new List<BackupFile>();
 				foreach (BackupFile value in this.LoadFiles().Values)
 				{
 					// A photo needs a .jpg, .gif or .png in its path and must sit under
@@ -554,9 +551,9 @@ namespace Backups
 					{
 						continue;
 					}
-					structs.Add(value);
+					files.Add(value);
 				}
-				this.PhotoFiles = structs;
+				this.PhotoFiles = files;
 			}
 			return this.PhotoFiles;
 		}
@@ -570,16 +567,16 @@ namespace Backups
 		{
 			if (this.RecordingFiles == null)
 			{
-				List<BackupFile> structs = new List<BackupFile>();
+				List<BackupFile> files = new List<BackupFile>();
 				foreach (BackupFile value in this.LoadFiles().Values)
 				{
 					if (value.relativePath.ToLower().IndexOf("media/recordings/") <= -1 || value.relativePath.ToLower().IndexOf(".m4a") <= -1)
 					{
 						continue;
 					}
-					structs.Add(value);
+					files.Add(value);
 				}
-				this.RecordingFiles = structs;
+				this.RecordingFiles = files;
 			}
 			return this.RecordingFiles;
 		}
@@ -593,16 +590,16 @@ namespace Backups
 		{
 			if (this.VoicemailFiles == null)
 			{
-				List<BackupFile> structs = new List<BackupFile>();
+				List<BackupFile> files = new List<BackupFile>();
 				foreach (BackupFile value in this.LoadFiles().Values)
 				{
 					if (value.relativePath.ToLower().IndexOf("library/voicemail/") <= -1 || value.relativePath.ToLower().IndexOf(".amr") <= -1)
 					{
 						continue;
 					}
-					structs.Add(value);
+					files.Add(value);
 				}
-				this.VoicemailFiles = structs;
+				this.VoicemailFiles = files;
 			}
 			return this.VoicemailFiles;
 		}
@@ -616,16 +613,16 @@ namespace Backups
 		{
 			if (this.VideoFiles == null)
 			{
-				List <BackupFile> structs = new List<BackupFile>();
+				List <BackupFile> files = new List<BackupFile>();
 				foreach (BackupFile value in this.LoadFiles().Values)
 				{
 					if (value.relativePath.ToLower().IndexOf("media/dcim/") <= -1 || value.relativePath.ToLower().IndexOf(".mov") <= -1)
 					{
 						continue;
 					}
-					structs.Add(value);
+					files.Add(value);
 				}
-				this.VideoFiles = structs;
+				this.VideoFiles = files;
 			}
 			return this.VideoFiles;
 		}
@@ -979,143 +976,143 @@ namespace Backups
 		/// Each export decrypts or copies the database into a uniquely named temp file and always
 		/// deletes it afterwards, even when the export throws.
 		/// </summary>
-		public void ExportMessages(string destination, int format)
+		public void ExportMessages(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetMessageFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportMessages(destination, str, format);
+				this.GetMessageFile().ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportMessages(destination, tempPath, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
-		public void ExportCalendarItems(string destination, int format)
+		public void ExportCalendarItems(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetCalendarFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportCalendarItems(destination, str, format);
+				this.GetCalendarFile().ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportCalendarItems(destination, tempPath, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
-		public void ExportEvents(string destination, int format)
+		public void ExportEvents(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetCalendarFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportEvents(destination, str, format);
+				this.GetCalendarFile().ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportEvents(destination, tempPath, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
-		public void ExportCellLocations(string destination, int format)
+		public void ExportCellLocations(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetCellLocationFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportCellLocations(destination, str, format);
+				this.GetCellLocationFile().ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportCellLocations(destination, tempPath, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
-		public void ExportCdmaCellLocations(string destination, int format)
+		public void ExportCdmaCellLocations(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetCellLocationFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportCdmaCellLocations(destination, str, format);
+				this.GetCellLocationFile().ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportCdmaCellLocations(destination, tempPath, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
-		public void ExportNotes(string destination, int format)
+		public void ExportNotes(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetNoteFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportNotes(destination, str, this.ProductVersion, format);
+				this.GetNoteFile().ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportNotes(destination, tempPath, this.ProductVersion, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
-		public void ExportContacts(string destination, int format)
+		public void ExportContacts(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetContactFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportContacts(destination, str, format);
+				this.GetContactFile().ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportContacts(destination, tempPath, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
-		public void ExportContactPhotos(string destination, int format)
+		public void ExportContactPhotos(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetFileByHash(ContactImagesFile).ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportContactPhotos(destination, str, format);
+				this.GetFileByHash(ContactImagesFile).ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportContactPhotos(destination, tempPath, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
-		public void ExportContactsVcf(string destination, int format)
+		public void ExportContactsVcf(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetContactFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportContactsVcf(destination, str, format);
+				this.GetContactFile().ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportContactsVcf(destination, tempPath, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
-		public void ExportCallHistory(string destination, int format)
+		public void ExportCallHistory(string destination, int limit)
 		{
-			string str = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
+			string tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Concat(System.Guid.NewGuid(), ".tmp"));
 			try
 			{
-				this.GetCallFile().ExtractTo(str, this.KeyBag);
-				BackupExporter.ExportCallHistory(destination, str, format);
+				this.GetCallFile().ExtractTo(tempPath, this.KeyBag);
+				BackupExporter.ExportCallHistory(destination, tempPath, limit);
 			}
 			finally
 			{
-				System.IO.File.Delete(str);
+				System.IO.File.Delete(tempPath);
 			}
 		}
 
