@@ -24,9 +24,9 @@ namespace Backups
 		static string cachedMachineId = null;
 
 		public static FormMain mainForm = null;
-		public static CallRecord[] fileItems;
-		public static ContactEntry[] deviceRecords;
-		public static Contact[] sections;
+		public static CallRecord[] calls;
+		public static ContactEntry[] messages;
+		public static Contact[] contacts;
 
 #region Authentication
 

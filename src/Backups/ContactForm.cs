@@ -21,14 +21,14 @@ namespace Backups
         private TextBox txtHistory;
 
         /// <summary>
-        /// The list is filled once, when the form is built; contacts added to AppStartup.sections
+        /// The list is filled once, when the form is built; contacts added to AppStartup.contacts
         /// later do not show up until a new form is created.
         /// </summary>
         public ContactForm()
         {
             InitializeComponent();
 
-            foreach (Contact a in AppStartup.sections)
+            foreach (Contact a in AppStartup.contacts)
                 cmbActor.Items.Add(a);
         }
 
@@ -77,7 +77,7 @@ namespace Backups
             // The same builder is cleared here and reused for the history text.
             sb.Remove(0, sb.Length);
 
-            foreach (ContactEntry m in AppStartup.deviceRecords)
+            foreach (ContactEntry m in AppStartup.messages)
             {
                 // Messages and calls are matched to the contact by phone number; the whole of each
                 // list is scanned every time a contact is selected.
@@ -89,7 +89,7 @@ namespace Backups
                 }
             }
 
-            foreach (CallRecord c in AppStartup.fileItems)
+            foreach (CallRecord c in AppStartup.calls)
             {
                 if (a.HasPhoneNumber(c.Address))
                 {

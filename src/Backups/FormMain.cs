@@ -413,9 +413,9 @@ namespace Backups
         /// </summary>
         internal static void LoadContactData(IosBackup backup)
         {
-            AppStartup.sections = ReadDatabase(backup, backup.HasContactDatabase(), backup.GetContactFile, ContactReader.ReadContacts);
-            AppStartup.deviceRecords = ReadDatabase(backup, backup.HasMessageDatabase(), backup.GetMessageFile, MessageExporter.ReadMessages);
-            AppStartup.fileItems = ReadDatabase(backup, backup.HasCallDatabase(), backup.GetCallFile, CallExporter.ReadCalls);
+            AppStartup.contacts = ReadDatabase(backup, backup.HasContactDatabase(), backup.GetContactFile, ContactReader.ReadContacts);
+            AppStartup.messages = ReadDatabase(backup, backup.HasMessageDatabase(), backup.GetMessageFile, MessageExporter.ReadMessages);
+            AppStartup.calls = ReadDatabase(backup, backup.HasCallDatabase(), backup.GetCallFile, CallExporter.ReadCalls);
         }
 
         /// <summary>
