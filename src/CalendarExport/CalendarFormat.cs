@@ -100,16 +100,16 @@ namespace CalendarExport {
 					string uid = eventRow[10];
 
 					Frequency frequency = Frequency.OneTime;
-					int recurrenceCount = 0;
-					int eventCount = 0;
+					int interval = 0;
+					int occurrences = 0;
 					DateTime until = DateTime.MinValue;
 
 					// Recurrence rows are keyed by event_id, so an event with several recurrence
 					// rows keeps only the one QueryParser.GetRows kept for that key.
 					if (recurrenceRows.ContainsKey(rowId)) {
 						frequency = CalendarEvent.ToFrequency(QueryParser.ParseInt(recurrenceRows[rowId][1]));
-						recurrenceCount = QueryParser.ParseInt(recurrenceRows[rowId][2]);
-						eventCount = QueryParser.ParseInt(recurrenceRows[rowId][3]);
+						interval = QueryParser.ParseInt(recurrenceRows[rowId][2]);
+						occurrences = QueryParser.ParseInt(recurrenceRows[rowId][3]);
 						until = Database.ParseSQLDateTime(recurrenceRows[rowId][4]);
 					}
 
@@ -130,13 +130,11 @@ namespace CalendarExport {
 						events[originalEvents[originalEventId]].ExcludedDates.Add(originalStartDate);
 					}
 
-					// The first argument is description, while BuildCalendar reads it back as
-					// Notes, so the field names of CalendarEvent don't match what is stored here.
 					events.Add(new CalendarEvent(
 						description, location, summary,
 						startDate, endDate,
 						timeZone, allDay,
-						frequency, eventCount, recurrenceCount, until,
+						frequency, occurrences, interval, until,
 						exceptions, uid
 					));
 
@@ -182,16 +180,16 @@ namespace CalendarExport {
 					string uid = eventRow[11];
 
 					Frequency frequency = Frequency.OneTime;
-					int recurrenceCount = 0;
-					int eventCount = 0;
+					int interval = 0;
+					int occurrences = 0;
 					DateTime until = DateTime.MinValue;
 
 					// Recurrence is read only when has_recurrences is set, even if a matching
 					// recurrence row exists.
 					if (recurring && recurrenceRows.ContainsKey(rowId)) {
 						frequency = CalendarEvent.ToFrequency(QueryParser.ParseInt(recurrenceRows[rowId][1]));
-						recurrenceCount = QueryParser.ParseInt(recurrenceRows[rowId][2]);
-						eventCount = QueryParser.ParseInt(recurrenceRows[rowId][3]);
+						interval = QueryParser.ParseInt(recurrenceRows[rowId][2]);
+						occurrences = QueryParser.ParseInt(recurrenceRows[rowId][3]);
 						until = Database.ParseSQLDateTime(recurrenceRows[rowId][4]);
 					}
 
@@ -211,7 +209,7 @@ namespace CalendarExport {
 						description, location, summary,
 						startDate, endDate,
 						timeZone, allDay,
-						frequency, eventCount, recurrenceCount, until,
+						frequency, occurrences, interval, until,
 						exceptions, uid
 					));
 
@@ -306,7 +304,7 @@ namespace CalendarExport {
 		}
 
 		public static string BuildEvent(DateTime startDate, DateTime endDate, string summary, string location, string description,
-				string timeZone, bool allDay, Frequency frequency, int number, int repeat, DateTime until, List<DateTime> exceptions, string uid) {
+				string timeZone, bool allDay, Frequency frequency, int occurrences, int interval, DateTime until, List<DateTime> exceptions, string uid) {
 			StringBuilder result = new StringBuilder();
 			result.Append("BEGIN:VEVENT\n");
 			result.Append(FormatDateProperty("DTSTART", startDate, timeZone, allDay));
@@ -323,13 +321,13 @@ namespace CalendarExport {
 					result.Append(FrequencyRepeat(startDate, frequency));
 				}
 				// An interval of 0 or 1 is left out, so it falls back to the default of 1.
-				if (repeat > 1) {
-					result.Append(String.Format(";INTERVAL={0}", repeat));
+				if (interval > 1) {
+					result.Append(String.Format(";INTERVAL={0}", interval));
 				}
 				// A count of 0 or 1 is left out, so the rule becomes open-ended unless UNTIL is
 				// set.
-				if (number > 1) {
-					result.Append(String.Format(";COUNT={0}", number));
+				if (occurrences > 1) {
+					result.Append(String.Format(";COUNT={0}", occurrences));
 				}
 				if (until != DateTime.MinValue) {
 					result.Append(String.Format(";UNTIL={0}", CalendarFormat.FormatUtcStamp(until)));
@@ -360,14 +358,11 @@ namespace CalendarExport {
 			result.Append("CALSCALE:GREGORIAN\n");
 			result.Append("METHOD:PUBLISH\n");
 			foreach (CalendarEvent calendarEvent in events) {
-				// Arguments are passed by position: Notes, Title and Identifier fill summary,
-				// location and description; Link fills timeZone; CalendarName fills uid. Keep this
-				// order in step with ReadEvents.
 				result.Append(CalendarFormat.BuildEvent(
 					calendarEvent.StartDate, calendarEvent.EndDate,
-					calendarEvent.Notes, calendarEvent.Title, calendarEvent.Identifier,
-					calendarEvent.Link, calendarEvent.IsAllDay,
-					calendarEvent.Frequency, calendarEvent.Interval, calendarEvent.Occurrences, calendarEvent.RecurrenceEnd, calendarEvent.ExcludedDates, calendarEvent.CalendarName));
+					calendarEvent.Summary, calendarEvent.Location, calendarEvent.Description,
+					calendarEvent.TimeZone, calendarEvent.IsAllDay,
+					calendarEvent.Frequency, calendarEvent.Occurrences, calendarEvent.Interval, calendarEvent.RecurrenceEnd, calendarEvent.ExcludedDates, calendarEvent.Uid));
 			}
 			result.Append("END:VCALENDAR\n");
 			return result.ToString();
@@ -377,12 +372,12 @@ namespace CalendarExport {
 			StringBuilder result = new StringBuilder();
 			result.Append("\"Summary\",\"Location\",\"Description\",\"Start date\",\"End date\",\"Time Zone\",\"All Day\",\"Frequency\"\n");
 			foreach (CalendarEvent calendarEvent in events) {
-				Database.AppendQuotedString(result, calendarEvent.Notes);
-				Database.AppendQuotedString(result, calendarEvent.Title);
-				Database.AppendQuotedString(result, calendarEvent.Identifier);
+				Database.AppendQuotedString(result, calendarEvent.Summary);
+				Database.AppendQuotedString(result, calendarEvent.Location);
+				Database.AppendQuotedString(result, calendarEvent.Description);
 				Database.AppendQuotedDateTime(result, calendarEvent.StartDate);
 				Database.AppendQuotedDateTime(result, calendarEvent.EndDate);
-				Database.AppendQuotedString(result, calendarEvent.Link);
+				Database.AppendQuotedString(result, calendarEvent.TimeZone);
 				Database.AppendQuotedString(result, calendarEvent.IsAllDay.ToString().ToLowerInvariant());
 				Database.AppendQuotedString(result, calendarEvent.Frequency.ToString());
 				// Replaces the trailing separator left by the last quoted field with a newline;

@@ -9,19 +9,19 @@ namespace App.Data
     /// </summary>
     internal sealed class CalendarEvent
 	{
-		public string Identifier;
-        public string Title;
-		public string Notes;
+		public string Description;
+        public string Location;
+		public string Summary;
         public DateTime StartDate;
         public DateTime EndDate;
-		public string Link;
+		public string TimeZone;
 		public bool IsAllDay;
 		public Zallarex.iPhoneBE.SQL.Frequency Frequency;
-        public int Interval;
         public int Occurrences;
+        public int Interval;
         public DateTime RecurrenceEnd;
         public List<DateTime> ExcludedDates;
-        public string CalendarName;
+        public string Uid;
 
 		/// <summary>
 		/// Maps the stored recurrence code. Any value other than 1 to 4, including 0, is treated as
@@ -66,22 +66,22 @@ namespace App.Data
 			return "";
 		}
 
-		public CalendarEvent(string identifier, string title, string notes, DateTime startDate, DateTime endDate, string link, bool isAllDay, Zallarex.iPhoneBE.SQL.Frequency frequency, int interval, int occurrences, DateTime recurrenceEnd, List<DateTime> excludedDates, string calendarName)
+		public CalendarEvent(string description, string location, string summary, DateTime startDate, DateTime endDate, string timeZone, bool isAllDay, Zallarex.iPhoneBE.SQL.Frequency frequency, int occurrences, int interval, DateTime recurrenceEnd, List<DateTime> excludedDates, string uid)
 		{
-            this.Identifier = identifier;
-            this.Title = title;
-            this.Notes = notes;
+            this.Description = description;
+            this.Location = location;
+            this.Summary = summary;
             this.StartDate = startDate;
             this.EndDate = endDate;
-			// A link with no '/' is dropped to an empty string. A null link throws here.
-			this.Link = (link.IndexOf('/') < 0 ? "" : link);
+			// A time zone with no '/' is dropped to an empty string. A null time zone throws here.
+			this.TimeZone = (timeZone.IndexOf('/') < 0 ? "" : timeZone);
 			this.IsAllDay = isAllDay;
 			this.Frequency = frequency;
-            this.Interval = interval;
             this.Occurrences = occurrences;
+            this.Interval = interval;
             this.RecurrenceEnd = recurrenceEnd;
             this.ExcludedDates = excludedDates;
-            this.CalendarName = calendarName;
+            this.Uid = uid;
 		}
 	}
 }
