@@ -9,7 +9,6 @@ using App.Backup;
 using App.Backup.Errors;
 using App.Data;
 using App.Export;
-using App.Plist.Binary;
 using App.Resources;
 using Calendar;
 using ContactModels;

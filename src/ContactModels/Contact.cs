@@ -102,7 +102,7 @@ namespace ContactModels {
 	}
 }
 
-namespace App.Plist.Binary {
+namespace ContactModels {
 	using System;
 	using System.Collections.Generic;
 	using System.Text;
@@ -110,7 +110,6 @@ namespace App.Plist.Binary {
 	using App.Data;
 	using App.Export;
 	using Backups;
-	using ContactModels;
 	using Exporters;
 
 	internal static class ContactReader {
@@ -316,7 +315,7 @@ namespace App.Plist.Binary {
 					}
 				}
 
-				bool home_used = false;
+				bool cellUsed = false;
 				// Only the first CELL phone stays CELL; any later ones are written as HOME.
 				foreach (NamedEntry phone in contact.Phones) {
 					string kind = VCardText.Canonicalise(phone.Label).ToUpper();
@@ -324,10 +323,10 @@ namespace App.Plist.Binary {
 						kind = "CELL";
 					}
 					if (kind == "CELL") {
-						if (home_used) {
+						if (cellUsed) {
 							kind = "HOME";
 						} else {
-							home_used = true;
+							cellUsed = true;
 						}
 					}
 					result.AppendFormat("TEL;TYPE={0}:{1}\n", kind, phone.Value);

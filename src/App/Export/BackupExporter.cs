@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using App.Data;
-using App.Plist.Binary;
+using ContactModels;
 using CalendarExport;
 using Exporters;
 
