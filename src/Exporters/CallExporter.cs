@@ -24,19 +24,18 @@ namespace Exporters {
 				if (flags >= 1 << 21) {
 					Console.WriteLine(String.Format("Flag value of {0} exceeded all known flags", flags));
 				}
-				// Bit 0x04 marks a received call and bit 0x01 a successful one; bit 0x08 is only
-				// checked for consistency.
-				bool received = (flags & 0x04) > 0;
-				bool success = (flags & 0x01) > 0;
+				// Bit 0x01 marks an outgoing call, as it marks a sent message; bit 0x04 is passed on
+				// as the video flag, and bit 0x08 is only checked for consistency.
+				bool video = (flags & 0x04) > 0;
+				bool outgoing = (flags & 0x01) > 0;
 
 				if (((flags & 0x08) > 0) != (entryRow[0] == "Blocked")) {
 					Console.WriteLine("Blocked literal mismatch");
 				}
 
-				TimeSpan call_duration = new TimeSpan(0, 0, int.Parse(entryRow[2]));
-				// Arguments go in by position: !success fills isIncoming and received fills
-				// isVideo, and BuildCallsCsv reads IsIncoming to choose the direction.
-				results.Add(new CallRecord(entryRow[0], Database.ParseSQLDateTime(entryRow[1]), call_duration, !success, received));
+				TimeSpan duration = new TimeSpan(0, 0, int.Parse(entryRow[2]));
+				// BuildCallsCsv reads IsIncoming to choose the direction.
+				results.Add(new CallRecord(entryRow[0], Database.ParseSQLDateTime(entryRow[1]), duration, !outgoing, video));
 			}
 			return results.ToArray();
 		}

@@ -33,13 +33,13 @@ namespace Exporters
             return File.Exists(string.Format("{0}{1}{2}", folder, Path.DirectorySeparatorChar, "Manifest.mbdb"));
         }
 
-        public static BackupFile[] ReadManifest(string folder, object tag)
+        public static BackupFile[] ReadManifest(string folder, object keyBag)
         {
             // The index file must be named Manifest.mbdb directly inside the folder; the stream is
             // closed when reading ends, whether the parse succeeds or throws.
             using (Stream mbdbStream = new FileStream(string.Format("{0}{1}{2}", folder, Path.DirectorySeparatorChar, "Manifest.mbdb"), FileMode.Open, FileAccess.Read))
             {
-                return CreateFileListFromMbdbData(folder, mbdbStream, tag);
+                return CreateFileListFromMbdbData(folder, mbdbStream, keyBag);
             }
         }
 
@@ -105,7 +105,7 @@ namespace Exporters
                 return Encoding.ASCII.GetString(str, 0, str.Length);
         }
 
-        private static BackupFile[] CreateFileListFromMbdbData(string folder, Stream mbdbStream, object tag)
+        private static BackupFile[] CreateFileListFromMbdbData(string folder, Stream mbdbStream, object keyBag)
         {
             if (!IsValidMbdb(mbdbStream))
                 throw new ManifestException("Not a valid Mbdb");
@@ -129,7 +129,7 @@ namespace Exporters
                     string linktarget_string = DecodeMbdbStringToUtf8String(mbdbStream);
 
                     string hashstr = DecodeMbdbStringToAsciiString(mbdbStream);
-                    byte[] hash = DecodeMbdbString(mbdbStream);
+                    byte[] encryptionKey = DecodeMbdbString(mbdbStream);
 
                     int filemode = BigEndianReader.ReadUInt16BigEndian(mbdbStream);
                     // The top four bits of the mode give the file type; for example, mode 0x81A4
@@ -149,7 +149,7 @@ namespace Exporters
 
                     BigEndianReader.ReadInt64BigEndian(mbdbStream);
 
-                    int properties = mbdbStream.ReadByte();
+                    int protectionClass = mbdbStream.ReadByte();
                     // The number of name/value pairs that follow; a repeated name makes Add throw,
                     // which ends parsing as described above.
                     int propertycount = mbdbStream.ReadByte();
@@ -165,7 +165,7 @@ namespace Exporters
                     // Only entries of type 8 are listed; other types are read and skipped.
                     if (filetype == 8) // MBFileTypeFile
                     {
-                        fileInfoList.Add(BackupFile.CreateBackupFile(folder, filename_string, domain_string, hash, properties, "4.0"));
+                        fileInfoList.Add(BackupFile.CreateBackupFile(folder, filename_string, domain_string, encryptionKey, protectionClass, "4.0"));
                     }
                 }
             }

@@ -107,12 +107,12 @@ namespace App.Backup.Errors
         }
 
         /// <summary>
-        /// Given a backup file, the base path to write files, and a tag passed on to the extraction, restore this file
+        /// Given a backup file, the base path to write files, and the backup's key bag, restore this file
         /// </summary>
         /// <param name="item">the file to restore/extract</param>
         /// <param name="outputbasepath">the directory to extra the file into</param>
-        /// <param name="loggedbackup">passed on to the extraction</param>
-        public static void RestoreFile(BackupFile item, string outputbasepath, object loggedbackup)
+        /// <param name="keyBag">the key bag that decrypts an encrypted file</param>
+        public static void RestoreFile(BackupFile item, string outputbasepath, object keyBag)
         {
             // The output location is always a sanitized path beneath outputbasepath.
             outputbasepath += Path.DirectorySeparatorChar + FileHelper.SanitizePath(item.relativePath);
@@ -157,7 +157,7 @@ namespace App.Backup.Errors
             // unchanged.
             try
             {
-                item.ExtractTo(outputbasepath, loggedbackup);
+                item.ExtractTo(outputbasepath, keyBag);
             }
             catch (FileNotFoundException fe)
             {
