@@ -26,12 +26,7 @@ namespace Backups
                 {
                     // The rethrown message appends the whole input, decoded as UTF-8 and quoted,
                     // so its size grows with the input.
-                    object[] array = new object[4];
-                    array[0] = ex.Message;
-                    array[1] = ":\n\n\"";
-                    array[2] = Encoding.UTF8.GetString(xmlBytes);
-                    array[3] = "\"";
-                    throw new XmlException(string.Concat(array), ex);
+                    throw new XmlException(string.Concat(ex.Message, ":\n\n\"", Encoding.UTF8.GetString(xmlBytes), "\""), ex);
                 }
             }
             else

@@ -29,31 +29,31 @@ namespace App.Export
         {
             // The extension is removed and reattached after the counter so that the number lands
             // before it.
-            string text = StringAndFileHelpers.GetFileExtension(path.ToCharArray()) ?? "";
-            int num = text.Length;
-            if (num > 0)
+            string extension = StringAndFileHelpers.GetFileExtension(path.ToCharArray()) ?? "";
+            int extensionLength = extension.Length;
+            if (extensionLength > 0)
             {
-                path = path.Substring(0, checked(path.Length - num - 1));
-                text = "." + text;
+                path = path.Substring(0, checked(path.Length - extensionLength - 1));
+                extension = "." + extension;
             }
             int startIndex = path.LastIndexOf('-');
             // A trailing dash just gets a number: "a-" becomes "a-1".
             if (startIndex == checked(path.Length - 1))
             {
-                return path + "1" + text;
+                return path + "1" + extension;
             }
-            int num2;
+            int number;
             if (startIndex != -1)
             {
                 startIndex = checked(startIndex + 1);
                 // Only a fully numeric suffix after the last dash is incremented: "a-9" becomes
                 // "a-10", while "a-b" becomes "a-b-1".
-                if (int.TryParse(path.Substring(startIndex), out num2))
+                if (int.TryParse(path.Substring(startIndex), out number))
                 {
-                    return path.Substring(0, startIndex) + checked(num2 + 1) + text;
+                    return path.Substring(0, startIndex) + checked(number + 1) + extension;
                 }
             }
-            return path + "-1" + text;
+            return path + "-1" + extension;
         }
 
         public static string ToSafeName(string value, int maxLength = 50)
@@ -160,9 +160,7 @@ namespace App.Export
 
         public static string ByteToHex(byte value)
         {
-            byte[] array = new byte[1];
-            array[0] = value;
-            return StringAndFileHelpers.BytesToHex(array);
+            return StringAndFileHelpers.BytesToHex(new byte[] { value });
         }
 
         public static string BytesToHex(byte[] data)
@@ -193,13 +191,13 @@ namespace App.Export
         {
             // Only '/' counts as a directory separator. A dot must follow the last '/', so
             // "dir.x/file" has no extension, and "file." yields an empty string.
-            int num = Array.LastIndexOf<char>(path, '/');
-            if (num == -1)
+            int lastSlash = Array.LastIndexOf<char>(path, '/');
+            if (lastSlash == -1)
             {
-                num = 0;
+                lastSlash = 0;
             }
             int startIndex = checked(Array.LastIndexOf<char>(path, '.') + 1);
-            if (startIndex != 0 && num <= startIndex)
+            if (startIndex != 0 && lastSlash <= startIndex)
             {
                 return new string(path).Substring(startIndex, checked(path.Length - startIndex));
             }
