@@ -73,9 +73,7 @@ namespace App.Export
 			allPoints.AddRange(LocationExporter.ReadCellLocations(path));
 			allPoints.AddRange(LocationExporter.ReadCdmaLocations(path));
 
-			LocationPoint[] returnArray = new LocationPoint[allPoints.Count];
-			allPoints.CopyTo(returnArray, 0);
-			return returnArray;
+			return allPoints.ToArray();
 		}
 
 		public static string ToCsv(LocationPoint[] points)
@@ -98,35 +96,35 @@ namespace App.Export
 
 		public static string ToKml(LocationPoint[] points)
 		{
-			System.Xml.XmlTextWriter stringWriter = new System.Xml.XmlTextWriter(new MemoryStream(), Encoding.UTF8); 
-			stringWriter.Formatting = System.Xml.Formatting.Indented;
-			stringWriter.WriteStartDocument();
-			stringWriter.WriteStartElement("kml","http://www.opengis.net/kml/2.2");
-			stringWriter.WriteStartElement("Document");
+			System.Xml.XmlTextWriter xmlWriter = new System.Xml.XmlTextWriter(new MemoryStream(), Encoding.UTF8); 
+			xmlWriter.Formatting = System.Xml.Formatting.Indented;
+			xmlWriter.WriteStartDocument();
+			xmlWriter.WriteStartElement("kml","http://www.opengis.net/kml/2.2");
+			xmlWriter.WriteStartElement("Document");
 			foreach (LocationPoint p in points)
 			{
-				stringWriter.WriteStartElement("Placemark");
-				stringWriter.WriteElementString("description", String.Format("{0:yyyy-MM-dd HH:mm:ss}", p.Timestamp));
-				stringWriter.WriteStartElement("Point");
-				stringWriter.WriteElementString("coordinates", 
+				xmlWriter.WriteStartElement("Placemark");
+				xmlWriter.WriteElementString("description", String.Format("{0:yyyy-MM-dd HH:mm:ss}", p.Timestamp));
+				xmlWriter.WriteStartElement("Point");
+				xmlWriter.WriteElementString("coordinates", 
 				                                String.Format("{0},{1}",
 				                              p.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture),
 				                              p.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)));
-				stringWriter.WriteEndElement();
-				stringWriter.WriteEndElement();
+				xmlWriter.WriteEndElement();
+				xmlWriter.WriteEndElement();
 			}
-			stringWriter.WriteEndElement();
-			stringWriter.WriteEndElement();
-			stringWriter.WriteEndDocument();
+			xmlWriter.WriteEndElement();
+			xmlWriter.WriteEndElement();
+			xmlWriter.WriteEndDocument();
 
 			// Read the XML in to the string
-      		stringWriter.Flush(); 
-      		stringWriter.BaseStream.Position = 0; 
+      		xmlWriter.Flush(); 
+      		xmlWriter.BaseStream.Position = 0; 
 
-			System.IO.StreamReader r = new System.IO.StreamReader(stringWriter.BaseStream); 
+			System.IO.StreamReader r = new System.IO.StreamReader(xmlWriter.BaseStream); 
 			
 			string s = r.ReadToEnd();
-			stringWriter.Close();
+			xmlWriter.Close();
 			r.Close();
 			return s;
 		}
