@@ -84,25 +84,25 @@ namespace Backups
 
 	    public Dictionary<string, BackupFile> FilesByName;
 
-	    protected List<BackupFile> PhotoFiles;
+	    private List<BackupFile> PhotoFiles;
 
-	    protected List<BackupFile> RecordingFiles;
+	    private List<BackupFile> RecordingFiles;
 
-	    protected List<BackupFile> VideoFiles;
+	    private List<BackupFile> VideoFiles;
 
-	    protected List<BackupFile> VoicemailFiles;
+	    private List<BackupFile> VoicemailFiles;
 
-	    protected int NoteCount;
+	    private int NoteCount;
 
-	    protected int MessageCount;
+	    private int MessageCount;
 
-	    protected int ContactCount;
+	    private int ContactCount;
 
-	    protected int CallCount;
+	    private int CallCount;
 
-	    protected int EventCount;
+	    private int EventCount;
 
-	    protected int CellLocationCount;
+	    private int CellLocationCount;
 
 		/// <summary>
 		/// Builds the backup from a folder path. The path is joined with the separator without
